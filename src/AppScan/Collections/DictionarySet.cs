@@ -73,9 +73,8 @@ namespace AppScan.Collections
 
         public override object Clone()
         {
-            // Copies into a plain Dictionary built with the default comparer, not the comparer
-            // given to the constructor.
-            return new DictionarySet<T>(new Dictionary<T, object>(dict));
+            // Copies into a new Dictionary that uses the set's own comparer.
+            return new DictionarySet<T>(new Dictionary<T, object>(dict, ((Dictionary<T, object>)dict).Comparer));
         }
 
         #endregion

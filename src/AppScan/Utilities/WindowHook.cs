@@ -44,7 +44,7 @@ namespace AppScan.Utilities
         private const int IDYES = 6;
         private const int IDNO = 7;
 
-        private const int GW_HWNDNEXT = 0;
+        private const int GW_HWNDNEXT = 2;
 
         /// <summary>
         /// Message number 0x111 is WM_COMMAND.
@@ -232,7 +232,7 @@ namespace AppScan.Utilities
 
         public string GetNextWindowText(IntPtr hwnd)
         {
-            IntPtr nextWindow = GetNextWindow(hwnd, 1);
+            IntPtr nextWindow = GetNextWindow(hwnd, GW_HWNDNEXT);
             // The buffer holds 255 characters, so longer captions are cut off.
             StringBuilder sb = new StringBuilder(255);
 
