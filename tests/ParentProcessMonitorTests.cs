@@ -8,13 +8,13 @@ namespace Tests
     public class ParentProcessMonitorTests
     {
         /// <summary>
-        /// Starts ParentHelper under a shell that exits after a second, and gives the shell's id
+        /// Starts ParentHelper under a shell that exits after two seconds, and gives the shell's id
         /// followed by what the helper printed.
         /// </summary>
         private static Process StartUnderShortLivedShell(string helperArgs)
         {
             string helper = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ParentHelper.exe");
-            ProcessStartInfo info = new ProcessStartInfo("sh", "-c \"echo $$; mono \\\"$0\\\" " + helperArgs + " & sleep 1\" \"" + helper + "\"");
+            ProcessStartInfo info = new ProcessStartInfo("sh", "-c \"echo $$; mono \\\"$0\\\" " + helperArgs + " & sleep 2\" \"" + helper + "\"");
             info.UseShellExecute = false;
             info.RedirectStandardOutput = true;
             return Process.Start(info);

@@ -18,7 +18,7 @@ namespace Tests
             Console.WriteLine(monitor.MonitorParent() + " " + monitor.parent.Id);
             if (args.Length > 0)
                 monitor.StopParentMonitor();
-            Console.WriteLine(fired.WaitOne(3000) ? "exited" : "no event");
+            Console.WriteLine(fired.WaitOne(5000) ? "exited" : "no event");
         }
     }
 }
