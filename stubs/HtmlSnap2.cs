@@ -30,13 +30,40 @@ namespace HtmlSnap2
         private string lastInput, lastPath, html;
         private Bitmap image;
 
-        public void SetCode(string code) { this.code = code; }
-        public void SetForceSnap(int value) { forceSnap = value; }
-        public void SetAsync(int value) { async = value; }
-        public void EnableSnapDimensionAsImageSize(int value) { dimensionAsImageSize = value; }
-        public void SetSmoothingMode(int value) { smoothingMode = value; }
-        public void SetDelayTime(int value) { delayTime = value; }
-        public void SetTimeOut(int value) { timeOut = value; }
+        public void SetCode(string code)
+        {
+            this.code = code;
+        }
+
+        public void SetForceSnap(int value)
+        {
+            forceSnap = value;
+        }
+
+        public void SetAsync(int value)
+        {
+            async = value;
+        }
+
+        public void EnableSnapDimensionAsImageSize(int value)
+        {
+            dimensionAsImageSize = value;
+        }
+
+        public void SetSmoothingMode(int value)
+        {
+            smoothingMode = value;
+        }
+
+        public void SetDelayTime(int value)
+        {
+            delayTime = value;
+        }
+
+        public void SetTimeOut(int value)
+        {
+            timeOut = value;
+        }
 
         public void SetSnapDimension(int width, int height)
         {
@@ -44,9 +71,15 @@ namespace HtmlSnap2
             this.height = height == 0 ? PageHeight : height;
         }
 
-        public int GetErrorCode() { return errorCode; }
+        public int GetErrorCode()
+        {
+            return errorCode;
+        }
 
-        public object GetHtmlDocument() { return html; }
+        public object GetHtmlDocument()
+        {
+            return html;
+        }
 
         public void SnapUrl(string url, string path)
         {
