@@ -88,8 +88,8 @@ namespace AppScan.Utilities
             // "http=localhost:9000 https=localhost:9000".
             proxy.lpszProxy = "http=localhost:" + port + " https=localhost:" + port;
             proxy.lpszProxyBypass = "";
-            // Unmanaged copy because WinINet reads the struct through a pointer. It is freed as
-            // soon as the call returns.
+            // Unmanaged copy because WinINet reads the struct through a pointer. It and its
+            // strings are freed as soon as the call returns.
             IntPtr ipProxyInfo = Marshal.AllocHGlobal(Marshal.SizeOf(proxy));
             Marshal.StructureToPtr(proxy, ipProxyInfo, false);
 
@@ -97,6 +97,7 @@ namespace AppScan.Utilities
             InternetSetOptionWrapper(IntPtr.Zero, INTERNET_OPTION_PROXY, ipProxyInfo, Marshal.SizeOf(proxy));
 
             // Cleanup!!
+            Marshal.DestroyStructure(ipProxyInfo, typeof(INTERNET_PROXY_INFO2));
             Marshal.FreeHGlobal(ipProxyInfo);
         }
         private static void InternetSetOptionWrapper(IntPtr hInternet, int dwOption,
@@ -153,10 +154,12 @@ namespace AppScan.Utilities
             if (false == info.Exists)
                 return null;
 
-            Image image = Image.FromFile(path);
-            Image thumbnail = image.GetThumbnailImage(width, height, new Image.GetThumbnailImageAbort(ImageAbort), IntPtr.Zero);
+            using (Image image = Image.FromFile(path))
+            {
+                Image thumbnail = image.GetThumbnailImage(width, height, new Image.GetThumbnailImageAbort(ImageAbort), IntPtr.Zero);
 
-            return thumbnail;
+                return thumbnail;
+            }
         }
 
         /// <summary>

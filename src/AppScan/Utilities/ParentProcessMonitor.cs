@@ -42,8 +42,9 @@ namespace AppScan.Utilities
             // If the event is null, we're trying to stop the listener from
             // listening.  We just don't care at this point since
             // we've already stopped listening.
-            if (parentExited != null)
-                parentExited(this, parentExitedArgs);
+            EventHandler<WaitForParentAbandoned> handler = parentExited;
+            if (handler != null)
+                handler(this, parentExitedArgs);
         }
 
         public void StopParentMonitor()

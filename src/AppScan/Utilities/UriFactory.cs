@@ -73,9 +73,10 @@ namespace AppScan.Utilities
             {
                 StringBuilder bldr = new StringBuilder(uriStr);
 
-                int iProtocolColon = uriStr.IndexOf("://") + 3;
+                int iProtocolColon = uriStr.IndexOf("://");
                 if (iProtocolColon != -1)
                 {
+                    iProtocolColon += 3;
                     int iFirstSlash = uriStr.IndexOf("/", iProtocolColon);
                     if (iFirstSlash == -1)
                         iFirstSlash = bldr.Length - 1;

@@ -217,9 +217,10 @@ namespace AppScan.Utilities
             hook_id = SetWindowsHookEx(HookType.WH_CALLWNDPROCRET, callBackFunc, IntPtr.Zero, threadId);
         }
 
-        public WindowHook(IntPtr ownerWindow, string magicString, ProcessWindowDelegate ProcessWindowHandler, IntPtr hThread)
+        public WindowHook(IntPtr ownerWindow, string magicString, ProcessWindowDelegate ProcessWindowHandler, IntPtr hWnd)
         {
-            IntPtr parent = GetWindowThreadProcessId(hThread, IntPtr.Zero);
+            // Hooks the thread that created the given window.
+            IntPtr parent = GetWindowThreadProcessId(hWnd, IntPtr.Zero);
             Init(ownerWindow, magicString, ProcessWindowHandler, (uint)(int)parent);
         }
 
