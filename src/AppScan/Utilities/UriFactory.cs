@@ -27,12 +27,9 @@ namespace AppScan.Utilities
                 // rewrites below instead of reaching the caller.
                 return new Uri(uriStr);
             }
-            catch (Exception exc)
+            catch (Exception)
             {
                 // nop
-                string m = exc.Message;
-                string stack = exc.StackTrace;
-                string src = exc.Source;
             }
 
 
@@ -117,12 +114,9 @@ namespace AppScan.Utilities
                 // Uri.
                 return new Uri("http://x-invalid-url/?" + uriStr);
             }
-            catch (Exception exc)
+            catch (Exception)
             {
                 // nop
-                string m = exc.Message;
-                string stack = exc.StackTrace;
-                string src = exc.Source;
             }
 
 
@@ -132,12 +126,9 @@ namespace AppScan.Utilities
                 // A fixed address that parses, used when even the query form is rejected.
                 return new Uri("http://x-invalid-url/");
             }
-            catch (Exception exc)
+            catch (Exception)
             {
                 // nop
-                string m = exc.Message;
-                string stack = exc.StackTrace;
-                string src = exc.Source;
             }
 
 
