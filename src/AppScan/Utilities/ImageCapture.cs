@@ -101,16 +101,15 @@ namespace AppScan.Utilities
             Marshal.FreeHGlobal(ipProxyInfo);
         }
         private static void InternetSetOptionWrapper(IntPtr hInternet, int dwOption,
-           IntPtr lbBuffer, int dwBufferLength)
+           IntPtr lpBuffer, int dwBufferLength)
         {
             try
             {
                 // The result is ignored, so failures here never reach the caller.
-                InternetSetOption(hInternet, dwOption, lbBuffer, dwBufferLength);
+                InternetSetOption(hInternet, dwOption, lpBuffer, dwBufferLength);
             }
-            catch (Exception exp)
+            catch (Exception)
             {
-                string s = exp.Message;
             }
         }
 
