@@ -220,8 +220,8 @@ namespace AppScan.Utilities
         public WindowHook(IntPtr ownerWindow, string magicString, ProcessWindowDelegate ProcessWindowHandler, IntPtr hWnd)
         {
             // Hooks the thread that created the given window.
-            IntPtr parent = GetWindowThreadProcessId(hWnd, IntPtr.Zero);
-            Init(ownerWindow, magicString, ProcessWindowHandler, (uint)(int)parent);
+            IntPtr threadId = GetWindowThreadProcessId(hWnd, IntPtr.Zero);
+            Init(ownerWindow, magicString, ProcessWindowHandler, (uint)(int)threadId);
         }
 
         public WindowHook(IntPtr ownerWindow, string magicString, ProcessWindowDelegate ProcessWindowHandler)
